@@ -41,6 +41,13 @@ internal sealed class Sandbox : IDisposable
             return process.ExitCode;
         }
     }
+    /// <summary>A copy of the installer where BeginUninstall puts one: Mashroo-remove-… under the temp path.</summary>
+    public static string RemoveCopy()
+    {
+        string copy = Path.Combine(Path.GetTempPath(), "Mashroo-remove-" + Guid.NewGuid().ToString("N"), "Mashroo-Remove.exe");
+        Directory.CreateDirectory(Path.GetDirectoryName(copy)); File.Copy(Installer, copy);
+        return copy;
+    }
     public static bool Eventually(Func<bool> done)
     {
         for (int i = 0; i < 300 && !done(); i++) Thread.Sleep(100);
@@ -82,8 +89,7 @@ public class JobTests
             Setup.Install(false, false);
             string directory = Product.InstallDirectory, added = Path.Combine(directory, "notes.txt");
             File.WriteAllText(added, "mine");
-            string temp = Path.Combine(Path.GetTempPath(), "Mashroo-remove-" + Guid.NewGuid().ToString("N")), copy = Path.Combine(temp, "Mashroo-Remove.exe");
-            Directory.CreateDirectory(temp); File.Copy(Sandbox.Installer, copy);
+            string copy = Sandbox.RemoveCopy();
             int finished;
             using (Process done = Process.Start(new ProcessStartInfo("true") { UseShellExecute = false })) { done.WaitForExit(); finished = done.Id; }
             // The removal ends with a message box, so the test waits for its effect and then ends it.
@@ -91,7 +97,7 @@ public class JobTests
             {
                 bool removed = Sandbox.Eventually(() => Directory.GetFileSystemEntries(directory).Length == 1 && Registry.CurrentUser.OpenSubKey(Product.RegistryPath) == null);
                 if (!remove.HasExited) remove.Kill();
-                Directory.Delete(temp, true);
+                Directory.Delete(Path.GetDirectoryName(copy), true);
                 Assert.True(removed, string.Join(", ", Directory.GetFileSystemEntries(directory)));
             }
             Assert.Equal("mine", File.ReadAllText(added));
@@ -157,10 +163,9 @@ public class RuleTests
     {
         using (new Sandbox(false))
         {
-            string temp = Path.Combine(Path.GetTempPath(), "Mashroo-remove-" + Guid.NewGuid().ToString("N")), copy = Path.Combine(temp, "Mashroo-Remove.exe");
-            Directory.CreateDirectory(temp); File.Copy(Sandbox.Installer, copy);
+            string copy = Sandbox.RemoveCopy();
             try { Assert.Equal(2, Sandbox.Run(copy, "--remove abc")); }
-            finally { Directory.Delete(temp, true); }
+            finally { Directory.Delete(Path.GetDirectoryName(copy), true); }
             Assert.Equal(2, Sandbox.Run(Sandbox.Installer, "--remove 1"));
         }
     }
