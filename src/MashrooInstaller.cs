@@ -406,8 +406,10 @@ internal sealed class SetupForm : Form
         install = new Button { Text = "تثبيت مشروع", Location = new Point(30, 446), Size = new Size(350, 49), FlatStyle = FlatStyle.Flat, BackColor = teal, ForeColor = Color.White, Font = new Font("Segoe UI", 11, FontStyle.Bold), Cursor = Cursors.Hand };
         install.FlatAppearance.BorderSize = 0; install.Click += new EventHandler(InstallClick); Controls.Add(install);
         Button cancel = new Button { Text = "إلغاء", Location = new Point(396, 446), Size = new Size(194, 49), FlatStyle = FlatStyle.Flat, BackColor = Color.White, ForeColor = Color.FromArgb(23, 45, 58), DialogResult = DialogResult.Cancel };
-        // Cancel closes the dialog through its DialogResult and Escape; Enter triggers install
-        // through AcceptButton.
+        // Cancel closes the dialog through its Click handler, since Main shows it with
+        // Application.Run and not modally, and Escape clicks it; Enter triggers install through
+        // AcceptButton.
+        cancel.Click += delegate { Close(); };
         cancel.FlatAppearance.BorderColor = Color.FromArgb(220, 230, 225); Controls.Add(cancel); CancelButton = cancel; AcceptButton = install;
         AddLabel("welvidex  •  الإصدار 1.0.0", 30, 508, 560, 21, 8, Color.FromArgb(117, 130, 138), false);
         // Without the browser the install button stays disabled; Install repeats the same check in

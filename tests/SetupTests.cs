@@ -117,7 +117,7 @@ public class JobTests
     }
 
     [Fact]
-    public void RenderPreviewWritesThePngOfTheDialog()
+    public void RenderPreviewWritesThePngOfTheDialogAndCancelClosesIt()
     {
         using (var sandbox = new Sandbox(false))
         {
@@ -125,6 +125,8 @@ public class JobTests
             Assert.Equal(0, Sandbox.Run(Sandbox.Installer, "--render-preview \"" + png + "\""));
             using (var form = new SetupForm())
             using (Image image = Image.FromFile(png)) Assert.Equal(form.Size, image.Size);
+            // Main shows the dialog with Application.Run, not modally, and Cancel still closes it.
+            using (var form = new SetupForm()) { form.Show(); form.CancelButton.PerformClick(); Assert.True(form.IsDisposed); }
         }
     }
 
