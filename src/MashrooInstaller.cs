@@ -404,7 +404,7 @@ internal sealed class SetupForm : Form
         // and for progress and failure text.
         status = AddLabel("التثبيت لهذا المستخدم — دون صلاحيات المسؤول", 30, 389, 560, 27, 9, Color.FromArgb(97, 115, 110), false);
         install = new Button { Text = "تثبيت مشروع", Location = new Point(30, 446), Size = new Size(350, 49), FlatStyle = FlatStyle.Flat, BackColor = teal, ForeColor = Color.White, Font = new Font("Segoe UI", 11, FontStyle.Bold), Cursor = Cursors.Hand };
-        install.FlatAppearance.BorderSize = 0; install.Click += new EventHandler(InstallClick); Controls.Add(install);
+        install.FlatAppearance.BorderSize = 0; install.Click += InstallClick; Controls.Add(install);
         Button cancel = new Button { Text = "إلغاء", Location = new Point(396, 446), Size = new Size(194, 49), FlatStyle = FlatStyle.Flat, BackColor = Color.White, ForeColor = Color.FromArgb(23, 45, 58), DialogResult = DialogResult.Cancel };
         // Cancel closes the dialog through its Click handler, since Main shows it with
         // Application.Run and not modally, and Escape clicks it; Enter triggers install through
