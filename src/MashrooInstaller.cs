@@ -334,7 +334,7 @@ internal static class Setup
         // Waits up to 30 seconds for the parent and returns 3 if it is still running;
         // GetProcessById throws ArgumentException when the process has already exited, which is
         // treated as gone.
-        try { Process original = Process.GetProcessById(parent); using (original) if (!original.WaitForExit(30000)) return 3; }
+        try { using (Process original = Process.GetProcessById(parent)) if (!original.WaitForExit(30000)) return 3; }
         catch (ArgumentException) { }
         Product.RequireOwnedInstallation();
         string directory = Product.InstallDirectory;
